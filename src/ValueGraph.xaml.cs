@@ -1,0 +1,72 @@
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace Omega
+{
+    /// <summary>
+    /// Interaction logic for ValueGraph.xaml
+    /// </summary>
+    public partial class ValueGraph : UserControl
+    {
+        private Project.MachinePoint point;
+        public ValueGraph(Project.MachinePoint point, string Title)
+        {
+            this.point = point;
+            InitializeComponent();
+            lblTitle.Content = Title;
+            DrawValues();
+        }
+
+        /// <summary>
+        /// The semaphore colour comes from the ISO defect, but the text it writes into curText is
+        /// replaced below.
+        /// </summary>
+        private void DrawMachine()
+        {
+            string curText = "";
+            var sem = point.GetISODefect().GetValSemaphoreAndInfo(ref curText);
+
+            // The band label shows only when both band limits are valid, for example 10-1000 Hz
+            // RMS.
+            if ((point.velband_min.ValueInfo == 0) && (point.velband_max.ValueInfo == 0))
+                velText.Text = string.Format("{0}-{1} Hz RMS", point.velband_min.Value, point.velband_max.Value);
+            else
+                velText.Text = string.Format("");
+            if (point.velValue.ValueInfo == 0)
+                curText = ((System.Math.Truncate((double)(point.velValue.Value * 100))) / 100).ToString() + " mm/s";
+            else
+                curText = "...";
+            isoRow.Text = curText;
+            isoBgnd.Background = new SolidColorBrush(ClrConvert.GetColor(sem));
+        }
+
+        private void DrawBearing()
+        {
+            string curText = "";
+            var sem = point.GetBearingDefect().GetValSemaphoreAndInfo(ref curText);
+            // Any non-zero info code shows "..." but still colours the row from the defect
+            // semaphore.
+            if (point.accValue.ValueInfo.Code == 0)
+                curText = ((System.Math.Truncate((double)(point.accValue.Value * 100))) / 100).ToString() + " g";
+            else
+                curText = "...";
+            bearRow.Text = curText;
+            bearBgnd.Background = new SolidColorBrush(ClrConvert.GetColor(sem));
+        }
+
+        private void DrawSpeed()
+        {
+            if (point.speedValue.ValueInfo.Code == 0)
+                speedRow.Text = System.Math.Truncate((double)(point.speedValue.Value * 60)).ToString() + " RPM";
+            else
+                speedRow.Text = "...";
+        }
+
+        public void DrawValues()
+        {
+            DrawMachine();
+            DrawBearing();
+            DrawSpeed();
+        }
+    }
+}
