@@ -1,5 +1,4 @@
-using Omega.Global.Tags;
-using Project;
+using static Omega.Project;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
@@ -13,9 +12,29 @@ namespace Omega
 {
     public static class ClrConvert
     {
-        public static Color ToMediaClr(System.Drawing.Color clr)
+        public static Color ToMediaClr(this System.Drawing.Color clr)
         {
             return Color.FromArgb(clr.A, clr.R, clr.G, clr.B);
+        }
+
+        /// <summary>
+        /// Bits of a defect's Status value; the unit sets one bit for each condition it reports.
+        /// </summary>
+        [System.Flags]
+        public enum eOpcStatus : uint
+        {
+            Hardware = 0x0001,
+            ICP = 0x0002,
+            CtrlCell = 0x0004,
+            Setup = 0x0008,
+            Overload = 0x0010,
+            CondHigh = 0x0020,
+            CondLow = 0x0040,
+            CondNotValid = 0x0080,
+            CondNotMet = 0x0100,
+            NotRunning = 0x0200,
+            Stopped = 0x0400,
+            NoValue = 0x0800,
         }
 
         public static System.Drawing.Color FromMediaClr(Color clr)

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using static NewOmegaRazorDll.Project;
+using static Omega.Project;
 
 namespace Omega {
     /// <summary>

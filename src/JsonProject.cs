@@ -3,9 +3,8 @@
  * instance starts with empty lists and speed settings instead of nulls.
  */
 using System.Collections.Generic;
-using Omega.A3xxx;
-using Omega.Project;
-using A3KDevice = Omega.A3xxx.JsonDevice;
+using static Omega.Project;
+using A3KDevice = A3xxx.JsonDevice;
 
 namespace Omega;
 
@@ -15,7 +14,7 @@ public class JsonProject
     public string Name { get; set; } = "proj name";
     public string opcPrefix { get; set; } = "";
     /// <summary>
-    /// A3KDevice is the alias for Omega.A3xxx.JsonDevice declared above.
+    /// A3KDevice is the alias for A3xxx.JsonDevice declared above.
     /// </summary>
     public List<A3KDevice> A3xxxDevices { get; set; } = [];
     public List<JsonMachinePart> Machines { get; set; } = [];

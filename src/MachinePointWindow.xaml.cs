@@ -1,4 +1,4 @@
-using Project;
+using static Omega.Project;
 using System;
 using System.Windows;
 using System.Windows.Controls;

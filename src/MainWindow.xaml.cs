@@ -47,9 +47,14 @@ namespace Omega
         /// no language is saved.
         /// </summary>
         private readonly CultureInfo engLng = new("en");
+        /// <summary>
+        /// The main window, set when it is created; dialogs such as ModalProgress use it as owner.
+        /// </summary>
+        public static MainWindow? Instance;
 
         public MainWindow()
         {
+            Instance = this;
             // Runs before InitializeComponent so the saved UI culture is in place before window
             // content and Resource strings are read.
             LoadLangs();

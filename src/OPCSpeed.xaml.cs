@@ -1,4 +1,4 @@
-using Project;
+using static Omega.Project;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,7 +26,7 @@ namespace Omega
             public double OpcQ { get; set; } = 0;
         }
 
-        private Project.Project project;
+        private Project project;
         private System.Collections.ObjectModel.ObservableCollection<EditOpcLine> opcSpeed { get; set; } = new System.Collections.ObjectModel.ObservableCollection<EditOpcLine>();
 
         public OPCSpeed()
@@ -35,7 +35,7 @@ namespace Omega
             CheckbtnDeleteEnabled();
         }
 
-        public void Set(Project.Project proj)
+        public void Set(Project proj)
         {
             // Rows are added to the existing list, so calling Set twice duplicates them.
             foreach (var e in proj.opcSpeeds.inputs)
@@ -51,7 +51,7 @@ namespace Omega
             CheckbtnDeleteEnabled();
         }
 
-        public void Get(Project.Project proj) 
+        public void Get(Project proj) 
         {
             // The project's dictionary is rebuilt from the rows, so rows removed in the grid
             // disappear and each Id keys one entry.

@@ -13,7 +13,6 @@ using System.Drawing;
 using System.IO;
 using System.Text.Json;
 
-using Omega.Components;
 using System.IO.Compression;
 using System.Windows.Media.Imaging;
 using System.Windows;
@@ -23,22 +22,6 @@ using System.Diagnostics;
 
 namespace Omega
 {
-
-    public enum Semaphore
-    {
-        Transparent,
-        Green,
-        Yellow,
-        Red,
-        NotConnected,
-        Unknown,
-        Gray,
-        White,
-        Black,
-        Blue
-    };
-
-    
 
     public partial class Project : TabItem
     {

@@ -1,5 +1,3 @@
-using Omega.Properties;
-using Omega.Controls;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;

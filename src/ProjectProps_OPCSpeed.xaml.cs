@@ -1,5 +1,3 @@
-using Omega.Properties;
-using Omega.Controls;
 using System;
 using System.Globalization;
 using System.Windows;

@@ -10,7 +10,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Opc.Ua;
-using Project;
+using static Omega.Project;
 
 namespace Omega
 {
@@ -442,7 +442,7 @@ namespace Omega
             // The bars and limit lines are drawn only for a positive, normal maximum. Otherwise
             // everything is hidden, so the Max > 0 guards inside the bars act only as a safety net
             // here.
-            if (defectValues.opcdefect.GetGraphMax(out graphMax) && double.IsNormal(graphMax) && graphMax > 0)
+            if (defectValues.opcdefect.GetGraphMax(ref graphMax) && double.IsNormal(graphMax) && graphMax > 0)
             {
                 bM.DrawLTAVG(cnvs, graphMax, defectValues.opcdefect, defectValues.opcdefect.xM);
                 bW.DrawLTAVG(cnvs, graphMax, defectValues.opcdefect, defectValues.opcdefect.xW);
@@ -486,7 +486,7 @@ namespace Omega
         private void DrawActual()
         {
             string reason = "";
-            Semaphore res = defectValues.GetValSemaphoreAndInfo(out reason);
+            Semaphore res = defectValues.GetValSemaphoreAndInfo(ref reason);
             actualState.Text = reason;
 
             imgBgnd.Background = new SolidColorBrush(ClrConvert.GetColor(res));

@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 using Microsoft.Win32;
-using Project;
+using static Omega.Project;
 using System.IO;
 using System.Reflection;
 

@@ -14,7 +14,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Text.RegularExpressions;
-using Project;
+using static Omega.Project;
 using A3xxx;
 
 namespace Omega
