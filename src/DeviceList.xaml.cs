@@ -69,7 +69,7 @@ namespace Omega
                 device.Omega_Disconnect();
                 device.Omega_Start();
             }
-            Close();
+            DialogResult = true;
         }
 
         private void tbKeyDown(object sender, KeyEventArgs e)

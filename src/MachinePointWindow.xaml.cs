@@ -304,7 +304,7 @@ namespace Omega
 
             // Danger must be at least 10 % above warning, e.g. warning 2.8 needs danger of at
             // least 3.08.
-            if (!double.TryParse(tbLimVelD.Text, out columnData) || columnData < machinePoint.limVelW * 1.1 || !Double.IsNormal(machinePoint.limVelW))
+            if (!double.TryParse(tbLimVelD.Text, out columnData) || columnData < machinePoint.limVelW * 1.1 || !Double.IsNormal(columnData))
             {
                 MessageBox.Show(string.Format(Resource.VelDanger, tbLimVelD.Text), Resource.Error);
                 tbLimVelD.Focus();
@@ -316,11 +316,9 @@ namespace Omega
 
             machinePoint.limAccInherited = cbLimAccInherited.IsChecked.GetValueOrDefault();
 
-            // The acceleration limits are validated twice; this first pass uses the velocity
-            // messages, and the second pass below shows the acceleration ones.
             if (!double.TryParse(tbLimAccW.Text, out columnData) || columnData <= 0 || !Double.IsNormal(columnData))
             {
-                MessageBox.Show(string.Format(Resource.VelWarning, tbLimAccW.Text), Resource.Error);
+                MessageBox.Show(string.Format(Resource.AccWarning, tbLimAccW.Text), Resource.Error);
                 tbLimAccW.Focus();
                 return;
             }
@@ -328,7 +326,7 @@ namespace Omega
 
             if (!double.TryParse(tbLimAccD.Text, out columnData) || columnData < machinePoint.limAccW * 1.1 || !Double.IsNormal(machinePoint.limAccW))
             {
-                MessageBox.Show(string.Format(Resource.VelDanger, tbLimAccD.Text), Resource.Error);
+                MessageBox.Show(string.Format(Resource.AccDanger, tbLimAccD.Text), Resource.Error);
                 tbLimAccD.Focus();
                 return;
             }

@@ -414,7 +414,8 @@ namespace Omega
 
         /// <summary>
         /// Always asks for a path, prefilled with the project name. Returns false when the dialog
-        /// is cancelled, which callers use to abort closing, and true once SaveTo returns.
+        /// is cancelled or the file can't be written, which callers use to abort closing, and true
+        /// once the project is saved.
         /// </summary>
         private bool SaveProject(Project projToSave)
         {
@@ -432,8 +433,7 @@ namespace Omega
                 return false;
             }
 
-            projToSave.SaveTo(saveFileDialog.FileName);
-            return true;
+            return projToSave.SaveTo(saveFileDialog.FileName);
         }
 
         private void mnuSave_Click(object sender, RoutedEventArgs e)

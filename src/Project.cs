@@ -961,7 +961,7 @@ namespace Omega
         private string ExportMachinePoint(MachinePoint point)
         {
             string sParams = "#";
-            sParams += ", ch:" + point.deviceChannel.ToString() + 1;
+            sParams += ", ch:" + point.deviceChannel.ToString();
             sParams += ExportSpeed(point.speed);
             return html_li(point.mName + "  {" + ExportItemId(point) + sParams + "}");
         }
@@ -1228,9 +1228,7 @@ namespace Omega
             catch (Exception ex)
             {
                 MessageBox.Show(string.Format(Resource.ErrorWhileSavingFile + " {0}\r\n{1}", file, ex.Message), Resource.Error, MessageBoxButton.OK, MessageBoxImage.Error);
-                // A failed save also returns true, so callers cannot tell it from success by the
-                // result alone.
-                return true;
+                return false;
             }
 
         }

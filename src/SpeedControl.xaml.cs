@@ -465,6 +465,8 @@ namespace Omega
                 var op = proj.GetOpcSpeedInputByName(cbOpcInput.Text);
                 if (op != null)
                     ret.opcInput_id = op.id;
+                if (!SaveMinMax(ret))
+                    return null;
             }
             else if (cbSpeedType.Text == Resource.spdFromAc)
             {
