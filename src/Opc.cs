@@ -628,7 +628,7 @@ namespace Omega
         }
         public override MachineItem? Clone(MachineItem to)
         {
-            MachinePart newMachinePart = new MachinePart(mProject, to);
+            MachinePart newMachinePart = new MachinePart(to.mProject, to);
             newMachinePart.ReadParamsFrom(GetJson());
             if (!to.AddItem(newMachinePart))
             {
@@ -1307,7 +1307,7 @@ namespace Omega
 
         public override MachineItem? Clone(MachineItem to)
         {
-            MachinePoint newMachinePoint = new MachinePoint(mProject, to);
+            MachinePoint newMachinePoint = new MachinePoint(to.mProject, to);
             newMachinePoint.ReadParamsFrom(this.GetJson());
             if (!to.AddItem(newMachinePoint))
             {
@@ -2161,9 +2161,9 @@ namespace Omega
 
         public override MachineItem? Clone(MachineItem? to)
         {
-            // The copy is made under the project root; "to" must accept a Machine for it to be
-            // added.
-            Machine newMachine = new Machine(mProject);
+            // The copy is made under the root of the project pasted into; "to" must accept a
+            // Machine for it to be added.
+            Machine newMachine = new Machine(to.mProject);
             newMachine.ReadParamsFrom(GetJson());
             if (!to.AddItem(newMachine))
             {

@@ -42,7 +42,7 @@ namespace Omega
         "th {" +
             "background-color: #d3d3d3; " +
         "} " +
-        " ul {\\\r\n" +
+        " ul {\r\n" +
             "            list-style-type: none; \r\n" +
             "            padding-left: 20px;\r\n" +
         "        }\r\n" +
