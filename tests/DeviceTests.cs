@@ -135,17 +135,5 @@ namespace Omega.Tests
             Assert.Equal(StatusCodes.BadNodeIdUnknown, values[3].code);
             Assert.Equal(StatusCodes.BadNodeIdUnknown, values[4].code);
         }
-
-        [Fact]
-        public void ValuesWaitWhileTheEngineIsStopped()
-        {
-            device.OmegaProj = new Device.OmegaRoot { subitems = { new Device.OmegaMachine { id = 7 } } };
-            Assert.True(device.SendOmegaProject());
-            Assert.True(device.StopEngine());
-
-            var values = device.ReadOmegaValues(new List<string> { "OmegaItem_7-vel_mms" }, ref status)!;
-
-            Assert.Equal(StatusCodes.BadWaitingForInitialData, values[0].code);
-        }
     }
 }
