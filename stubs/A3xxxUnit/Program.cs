@@ -261,10 +261,6 @@ namespace A3xxxUnit
                 {
                     code = StatusCodes.BadNodeIdUnknown;
                 }
-                else if (!engineRunning)
-                {
-                    code = StatusCodes.BadWaitingForInitialData;
-                }
                 else
                 {
                     code = StatusCodes.Good;
@@ -276,8 +272,9 @@ namespace A3xxxUnit
         }
 
         /// <summary>
-        /// Semaphores are green (1), status words clear (0), the advisor a sentence, and every
-        /// measured value the level.
+        /// Semaphores are green (1), status words clear (0) or, while the engine is stopped, the
+        /// Stopped bit (0x0400, as Omega's ClrConvert.eOpcStatus), the advisor a sentence, and
+        /// every measured value the level.
         /// </summary>
         private JsonNode ValueOf(string name, uint id)
         {
@@ -291,7 +288,7 @@ namespace A3xxxUnit
             }
             if (name.EndsWith("-Status"))
             {
-                return 0;
+                return engineRunning ? 0 : 0x0400;
             }
             if (name.EndsWith("-PointId"))
             {
