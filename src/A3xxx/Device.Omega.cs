@@ -78,10 +78,7 @@ namespace A3xxx
 
         public void Omega_Disconnect()
         {
-            lock (omegaConnection)
-            {
-                omegaConnection.Close();
-            }
+            omegaConnection.Close();
         }
 
         private void Omega_Loop()

@@ -132,16 +132,7 @@ namespace A3xxx
             {
                 return false;
             }
-            try
-            {
-                sensors = data.Deserialize<JsonDeviceSensors>(jsonOptions);
-            }
-            catch (JsonException ex)
-            {
-                ConnectionErr = ex.Message;
-                status = Commands_Re.CMD_RE_BAD_ANSWER;
-                return false;
-            }
+            sensors = ReadData<JsonDeviceSensors>(data, ref status);
             return sensors != null;
         }
 
@@ -196,9 +187,17 @@ namespace A3xxx
             {
                 return null;
             }
+            return ReadData<List<OmegaValue>>(data, ref status);
+        }
+
+        /// <summary>
+        /// Reads the data of an answer; data that does not fit is a bad answer.
+        /// </summary>
+        private T? ReadData<T>(JsonNode? data, ref Commands_Re status) where T : class
+        {
             try
             {
-                return data.Deserialize<List<OmegaValue>>(jsonOptions);
+                return data.Deserialize<T>(jsonOptions);
             }
             catch (JsonException ex)
             {
@@ -290,10 +289,13 @@ namespace A3xxx
 
             public void Close()
             {
-                Client?.Dispose();
-                Client = null;
-                Reader = null;
-                Writer = null;
+                lock (this)
+                {
+                    Client?.Dispose();
+                    Client = null;
+                    Reader = null;
+                    Writer = null;
+                }
             }
         }
 
