@@ -79,9 +79,28 @@ namespace Omega
             images[i] = img;
             return i;
         }
+        /// <summary>
+        /// Keeps only the images that the root, a machine or a machine part still uses.
+        /// </summary>
         public void RemoveUnusedImages()
         {
-            Trace.WriteLine("dopsat mazani nepouzitych obrazku");
+            HashSet<int> usedIds = new HashSet<int>();
+            AddUsedImageIds(rootItem, usedIds);
+            foreach (int id in images.Keys.Where(id => !usedIds.Contains(id)).ToList())
+            {
+                images.Remove(id);
+            }
+        }
+        private static void AddUsedImageIds(MachineItem item, HashSet<int> usedIds)
+        {
+            usedIds.Add(item.imageId);
+            foreach (object obj in item.Items)
+            {
+                if (obj is MachineOrPart mop)
+                {
+                    AddUsedImageIds(mop, usedIds);
+                }
+            }
         }
         public string Name = "";
         public List<Device> A3xxxDevices = new List<Device>();
