@@ -630,11 +630,13 @@ namespace Omega
         {
             MachinePart newMachinePart = new MachinePart(to.mProject, to);
             newMachinePart.ReadParamsFrom(GetJson());
+            // The children as they stood before the copy was added, as "to" may be this part.
+            List<object> children = Items.Cast<object>().ToList();
             if (!to.AddItem(newMachinePart))
             {
                 return null;
             }
-            foreach (object obj in Items)
+            foreach (object obj in children)
             {
                 MachineOrPart? mop = obj as MachineOrPart;
                 if (mop != null)
