@@ -91,16 +91,14 @@ namespace Omega.Tests
         [Fact]
         public void ErasesTheAveragingHistoryOnce()
         {
-            string averaging = Path.Combine(dataDir, "data", "Averaging");
-            Directory.CreateDirectory(averaging);
-            File.WriteAllText(Path.Combine(averaging, "h.avg"), "1");
+            string history = Path.Combine(dataDir, "data", "Averaging", "h.avg");
+            File.WriteAllText(history, "1");
 
             Assert.True(device.StopEngine());
             Assert.True(device.DeleteFolder("SERVERPATH\\data\\Averaging"));
-            Assert.True(device.StartEngine());
-            Assert.False(Directory.Exists(averaging));
-
             Assert.False(device.DeleteFolder("SERVERPATH\\data\\Averaging"));
+            Assert.True(device.StartEngine());
+            Assert.False(File.Exists(history));
         }
 
         [Fact]

@@ -57,16 +57,21 @@ namespace A3xxxUnit
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
         private string ChannelsFile => Path.Combine(dataDir, "channels.json");
         private string SetupFile => Path.Combine(dataDir, "omega_project.json");
+        /// <summary>
+        /// Where the engine keeps its averaging history while it runs; Omega's Erase deletes it.
+        /// </summary>
+        private string AveragingFolder => Path.Combine(dataDir, "data", "Averaging");
 
         /// <summary>
-        /// Port 0 takes a free port. The channel setup is written with defaults when the data
-        /// folder has none, and a setup received before is read back.
+        /// Port 0 takes a free port. The engine runs from the start, so its history folder is made
+        /// if missing. The channel setup is written with defaults when the data folder has none,
+        /// and a setup received before is read back.
         /// </summary>
         public UnitServer(int port, string dataDir, float level)
         {
             this.dataDir = dataDir;
             this.level = level;
-            Directory.CreateDirectory(dataDir);
+            Directory.CreateDirectory(AveragingFolder);
             if (!File.Exists(ChannelsFile))
             {
                 File.WriteAllText(ChannelsFile, DefaultChannels().ToJsonString(new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
@@ -172,6 +177,7 @@ namespace A3xxxUnit
                     engineRunning = false;
                     return Ok();
                 case "start_engine":
+                    Directory.CreateDirectory(AveragingFolder);
                     engineRunning = true;
                     return Ok();
                 case "delete_folder":
