@@ -116,9 +116,9 @@ namespace A3xxxUnit
                     new Thread(() => Serve(client)) { IsBackground = true }.Start();
                 }
             }
-            catch (SocketException)
+            catch (Exception ex) when (ex is SocketException || ex is InvalidOperationException)
             {
-                // the listener was stopped
+                // the listener was stopped, while accepting or before
             }
         }
 
