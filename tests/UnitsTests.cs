@@ -33,5 +33,14 @@ namespace Omega.Tests
             Assert.False(Units.ms2 == Units.g);
             Assert.False(Units.user("g") == Units.g);
         }
+
+        [Fact]
+        public void NullUnitComparesWithoutThrowing()
+        {
+            Units? none = null;
+            Assert.True(none == null);
+            Assert.False(none == Units.g);
+            Assert.False(Units.g == none);
+        }
     }
 }

@@ -152,12 +152,12 @@ namespace A3xxx
             new Units.sUnitsDef(Units.IdEnum.SQ_FOOT, "ft^2", "ft^2", "square foot", Units.UnitTypeIdEnum.AREA, Units.eImperialMetric.IMPERIAL, Units.IdEnum.SQ_METER, 10.763910416709722, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
             new Units.sUnitsDef(Units.IdEnum.SQ_YARD, "yd^2", "yd^2", "square yard", Units.UnitTypeIdEnum.AREA, Units.eImperialMetric.IMPERIAL, Units.IdEnum.SQ_METER, 1.1959900463010802, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
             new Units.sUnitsDef(Units.IdEnum.NEWTON_METER, "Nm", "N⋅m", "Newton meter", Units.UnitTypeIdEnum.TORQUE, Units.eImperialMetric.METRIC, Units.IdEnum.NEWTON_METER, 1.0, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
-            new Units.sUnitsDef(Units.IdEnum.GF_METER, "gfm", "gf⋅m", "gram-force meter", Units.UnitTypeIdEnum.TORQUE, Units.eImperialMetric.METRIC, Units.IdEnum.NEWTON_METER, 0.00010197162129779283, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, "k"),
+            new Units.sUnitsDef(Units.IdEnum.GF_METER, "gfm", "gf⋅m", "gram-force meter", Units.UnitTypeIdEnum.TORQUE, Units.eImperialMetric.METRIC, Units.IdEnum.NEWTON_METER, 101.97162129779283, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, "k"),
             new Units.sUnitsDef(Units.IdEnum.LBF_FOOT, "lbfft", "lbf⋅ft", "pound-force foot", Units.UnitTypeIdEnum.TORQUE, Units.eImperialMetric.IMPERIAL, Units.IdEnum.NEWTON_METER, 0.73756214927726538, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
             new Units.sUnitsDef(Units.IdEnum.HORSE_POWER, "hp", "hp", "horse power", Units.UnitTypeIdEnum.POWER, Units.eImperialMetric.IMPERIAL, Units.IdEnum.WATT, 0.0013410220895950279, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
             new Units.sUnitsDef(Units.IdEnum.FTLB_PER_MIN, "ftlb/min", "ft⋅lb/min", "foot pound per minute", Units.UnitTypeIdEnum.POWER, Units.eImperialMetric.IMPERIAL, Units.IdEnum.WATT, 44.253728956635925, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
             new Units.sUnitsDef(Units.IdEnum.BTU_PER_MIN, "BTU/min", "BTU/min", "BTU per minute", Units.UnitTypeIdEnum.POWER, Units.eImperialMetric.IMPERIAL, Units.IdEnum.WATT, 0.05686902789903518, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
-            new Units.sUnitsDef(Units.IdEnum.M_OF_HG, "mHg", "mHg", "meter of mercury", Units.UnitTypeIdEnum.PRESSURE, Units.eImperialMetric.IMPERIAL, Units.IdEnum.PASCAL, 7.5006150504341347, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
+            new Units.sUnitsDef(Units.IdEnum.M_OF_HG, "mHg", "mHg", "meter of mercury", Units.UnitTypeIdEnum.PRESSURE, Units.eImperialMetric.IMPERIAL, Units.IdEnum.PASCAL, 7.5006150504341347E-06, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
             new Units.sUnitsDef(Units.IdEnum.KNOT, "kn", "kn", "knot", Units.UnitTypeIdEnum.VEL, Units.eImperialMetric.IMPERIAL, Units.IdEnum.MinS, 1.9438446603753485, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
             new Units.sUnitsDef(Units.IdEnum.MACH, "M", "M", "Mach", Units.UnitTypeIdEnum.VEL, Units.eImperialMetric.IMPERIAL, Units.IdEnum.MinS, 0.0029385836027034967, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
             new Units.sUnitsDef(Units.IdEnum.WEEK, "wk", "wk", "week", Units.UnitTypeIdEnum.TIME, Units.eImperialMetric.BOTH, Units.IdEnum.SEC, 1.6534391534391535E-06, 0.0, Units.IdEnum.NOTHING, Units.IdEnum.NOTHING, Units.ePrefixModes.Fixed, Units.Prefixes.None, 0, 1.0, ""),
@@ -383,12 +383,12 @@ namespace A3xxx
         }
 
         /// <summary>
-        /// Combines all three fields. Two USER units with equal text but different prefixes
-        /// therefore compare equal in Equals yet hash differently.
+        /// Combines the fields that Equals compares: the text for USER units, id and prefix for
+        /// all others, so equal units hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return (this.UnitId, this.Prefix, this.Text).GetHashCode();
+            return this.UnitId == Units.IdEnum.USER ? (this.UnitId, this.Text).GetHashCode() : (this.UnitId, this.Prefix).GetHashCode();
         }
 
         /// <summary>
@@ -423,12 +423,11 @@ namespace A3xxx
         }
 
         /// <summary>
-        /// Calls Equals on lhs, so the left operand must not be null, while a null rhs simply gives
-        /// false.
+        /// Two null operands are equal; a null and a unit are not.
         /// </summary>
         public static bool operator ==(Units lhs, Units rhs)
         {
-            return lhs.Equals(rhs);
+            return (object)lhs == null ? (object)rhs == null : lhs.Equals(rhs);
         }
 
         public static bool operator !=(Units lhs, Units rhs)
