@@ -14,9 +14,13 @@ namespace Omega
     {
         /// <summary>
         /// Point being edited; its fields are written in onOK, one check at a time, so a failed
-        /// check can leave earlier fields already changed.
+        /// check can leave earlier fields already changed until OnClosing puts them back.
         /// </summary>
         MachinePoint machinePoint;
+        /// <summary>
+        /// The point as it was when the dialog opened.
+        /// </summary>
+        readonly JsonMachinePoint saved;
         /// <summary>
         /// Stays null when another point of the same machine holds the threshold, which makes onOK
         /// skip the threshold check.
@@ -31,6 +35,7 @@ namespace Omega
             InitializeComponent();
 
             this.machinePoint = machinePoint;
+            saved = machinePoint.GetJson();
 
             // An empty name marks a new point, so the title asks to add one instead of showing
             // properties.
@@ -324,7 +329,7 @@ namespace Omega
             }
             machinePoint.limAccW = columnData;
 
-            if (!double.TryParse(tbLimAccD.Text, out columnData) || columnData < machinePoint.limAccW * 1.1 || !Double.IsNormal(machinePoint.limAccW))
+            if (!double.TryParse(tbLimAccD.Text, out columnData) || columnData < machinePoint.limAccW * 1.1 || !Double.IsNormal(columnData))
             {
                 MessageBox.Show(string.Format(Resource.AccDanger, tbLimAccD.Text), Resource.Error);
                 tbLimAccD.Focus();
@@ -367,6 +372,16 @@ namespace Omega
             // Only reached when every check has passed.
             DialogResult = true;
             Close();
+        }
+
+        /// <summary>
+        /// A dialog left without OK puts back the fields that onOK wrote before a failed check.
+        /// </summary>
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            if (DialogResult != true)
+                machinePoint.ReadParamsFrom(saved);
+            base.OnClosing(e);
         }
 
         private void OK_Click(object sender, RoutedEventArgs e)

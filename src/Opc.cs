@@ -881,11 +881,11 @@ namespace Omega
         public double InputPower { get; set; } = double.NaN;
         public int Vanes { get; set; } = int.MaxValue;
 
-        public void ReadParamsFrom(JsonMachinePart json)
+        public virtual void ReadParamsFrom(JsonMachinePart json)
         {
             mName = json.Name;
-            // The speed object is shared with the JSON object, not copied.
-            speed = json.speed;
+            // A copy, so that an item cloned through GetJson does not share its speed.
+            speed = json.speed.Clone();
             if (speed.TypeId == Speed.eTypeId.Undef)
             {
                 speed.TypeId = Speed.eTypeId.Tacho;
@@ -1112,17 +1112,18 @@ namespace Omega
             return GetAvailableDefects();
         }
         /// <summary>
-        /// Used when a machine's saved device guid is not found: the first point found depth-first
-        /// decides.
+        /// Used when a machine's saved device guid is not found: depth-first, the first part that
+        /// yields a device or the first point directly under this item decides.
         /// </summary>
         protected A3xxx.Device? GetOldDeviceFromFirstPoint()
         {
             foreach (object item in Items)
             {
                 MachinePart? mpart = item as MachinePart;
-                if (mpart != null)
+                A3xxx.Device? partDevice = mpart?.GetOldDeviceFromFirstPoint();
+                if (partDevice != null)
                 {
-                    return mpart.GetOldDeviceFromFirstPoint();
+                    return partDevice;
                 }
                 MachinePoint? mpoint = item as MachinePoint;
                 if (mpoint != null)
@@ -1288,14 +1289,14 @@ namespace Omega
             }
         }
 
-        void ReadParamsFrom(JsonMachinePoint json)
+        internal void ReadParamsFrom(JsonMachinePoint json)
         {
             mName = json.Name;
             old_deviceGuid = json.deviceGuid;
             deviceChannel = json.deviceChannel;
             direction = json.direction;
             bearingType = json.bearingType;
-            speed = json.speed;
+            speed = json.speed.Clone();
             limVelInherited = json.limVelInherited;
             limVelW = json.limVelW;
             limVelD = json.limVelD;
@@ -2033,10 +2034,7 @@ namespace Omega
         {
             return "Looseness_alfa.png";
         }
-        /// <summary>
-        /// This type id is the same as the unbalance one.
-        /// </summary>
-        public override string ItemTypeId { get; } = "UnbalDefect";
+        public override string ItemTypeId { get; } = "LoosDefect";
     }
 
     public class MisalDefect : PointDefect
@@ -2153,6 +2151,13 @@ namespace Omega
             s.deviceGuid = device == null ? String.Empty : device.DevGuid;
             s.StopMeas = StopMeas;
             return s;
+        }
+        public override void ReadParamsFrom(JsonMachinePart json)
+        {
+            base.ReadParamsFrom(json);
+            diagType = json.diagType;
+            device = mProject.GetDeviceByBuid(json.deviceGuid);
+            StopMeas = json.StopMeas;
         }
         public override bool BindOpcLines(ref Dictionary<string, OpcValue> lines, bool bBindDefects)
         {

@@ -22,6 +22,10 @@ namespace Omega
     public partial class MachinePartWindow : Window
     {
         MachineOrPart machinePart;
+        /// <summary>
+        /// The machine or part as it was when the dialog opened.
+        /// </summary>
+        readonly JsonMachinePart saved;
 
         /// <summary>
         /// Created only for parts, so null marks a machine and makes the inheritance helpers report
@@ -49,6 +53,7 @@ namespace Omega
             InitializeComponent();
 
             machinePart = MachinePart;
+            saved = machinePart.GetJson();
 
             if(machinePart.mName.Length > 0)
             {
@@ -431,8 +436,8 @@ namespace Omega
 
         /// <summary>
         /// Checks run top to bottom, and each value is written to machinePart as soon as it passes.
-        /// An early return therefore leaves the earlier fields already changed, and DialogResult is
-        /// set only when every check passes.
+        /// An early return therefore leaves the earlier fields already changed until OnClosing puts
+        /// them back, and DialogResult is set only when every check passes.
         /// </summary>
         void onOK()
         {
@@ -539,6 +544,16 @@ namespace Omega
         private void IsoHelp_Click(object sender, RoutedEventArgs e)
         {
             PartPopup.IsOpen = true;
+        }
+
+        /// <summary>
+        /// A dialog left without OK puts back the fields that onOK wrote before a failed check.
+        /// </summary>
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            if (DialogResult != true)
+                machinePart.ReadParamsFrom(saved);
+            base.OnClosing(e);
         }
 
         private void OK_Click(object sender, RoutedEventArgs e)
