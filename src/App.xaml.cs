@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Security.AccessControl;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Windows;
@@ -36,14 +37,27 @@ namespace Omega {
             if (!AdminPasswordExist()) {
                 throw new NotImplementedException();
             }
-            return Base64Decode(File.ReadAllText(GetPasswordFile())) == pwd;
+            string stored = File.ReadAllText(GetPasswordFile());
+            // A file written before passwords were hashed holds the password in Base64, which has
+            // no ':'; a hashed one holds "salt:hash".
+            if (!stored.Contains(':'))
+                return Base64Decode(stored) == pwd;
+            string[] saltHash = stored.Split(':');
+            return CryptographicOperations.FixedTimeEquals(HashPassword(pwd, Convert.FromBase64String(saltHash[0])), Convert.FromBase64String(saltHash[1]));
         }
         public static void SetAdminPassword(string newpassword) {
             if (newpassword.Length <= 0) {
                 File.Delete(GetPasswordFile());
                 return;
             }
-            File.WriteAllText(GetPasswordFile(), Base64Encode(newpassword));
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            File.WriteAllText(GetPasswordFile(), Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(HashPassword(newpassword, salt)));
+        }
+        /// <summary>
+        /// PBKDF2 with SHA-256, so the password file holds no recoverable password.
+        /// </summary>
+        private static byte[] HashPassword(string password, byte[] salt) {
+            return Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32);
         }
 
         internal class Settings {

@@ -285,10 +285,11 @@ namespace Omega
 
         /// <summary>
         /// New needs admin. Save, project Properties, Send to devices and Add need an open project
-        /// and admin. Export, Devices and Close need only a project. Delete and item Properties
-        /// need a selected Machine, MachinePart, MachinePoint or RootItem. For example, with a
-        /// project open, no admin and a Machine selected, Delete and Properties are enabled and the
-        /// Add menu is disabled, although its part and point entries are computed as enabled.
+        /// and admin. Export, Devices and Close need only a project. Item Properties needs a
+        /// selected Machine, MachinePart, MachinePoint or RootItem, and Delete also needs admin.
+        /// For example, with a project open, no admin and a Machine selected, Properties is enabled
+        /// (its dialog keeps OK disabled), Delete is not, and the Add menu is disabled, although
+        /// its part and point entries are computed as enabled.
         /// </summary>
         public void CheckButtons()
         {
@@ -303,6 +304,7 @@ namespace Omega
                 actProj is not null &&(
                 selItem is Machine || selItem is MachinePart ||
                 selItem is MachinePoint || selItem is RootItem);
+            DeleteBtn.IsEnabled &= AdminLogged;
             // These ignore AdminLogged and depend only on the selection type; mnuAddMachinePart
             // turns a selected point into its parent.
             AddMachinePointBtn.IsEnabled = AddMachinePartBtn.IsEnabled =
@@ -625,7 +627,8 @@ namespace Omega
 
         public void DeleteSelItem()
         {
-            if (actProj == null)
+            // The Delete key reaches this too, so admin rights are checked here as well.
+            if (actProj == null || !AdminLogged)
                 return;
 
             var selitem = actProj.GetSelectedItem();
