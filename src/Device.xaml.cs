@@ -91,7 +91,8 @@ namespace Omega
         /// that the Unit setter recognises.
         /// </summary>
         public ObservableCollection<string> UnitOptions { get; set; } = new ObservableCollection<string>{
-            A3xxx.Units.g.GetText()
+            A3xxx.Units.g.GetText(),
+            A3xxx.Units.ms2.GetText()
         };
 
 
@@ -319,8 +320,10 @@ namespace Omega
                     }
                 }
             } else if (e.EditAction == DataGridEditAction.Cancel) {
-                // User has pressed Esc key - restore the original value using stored value
+                // User has pressed Esc key - restore the original value using stored value, and
+                // let the edit end
                 RestoreOriginalValue(e);
+                e.Cancel = false;
             }
         }
 

@@ -196,6 +196,7 @@ namespace Omega
             // setup.
             device.Omega_Disconnect();
             device.Disconnect();
+            project.SetModified();
             UpdateDevices();
         }
 
@@ -218,6 +219,7 @@ namespace Omega
             // The Omega session is stopped before the device leaves the project list.
             device.Omega_Stop();
             project.A3xxxDevices.Remove(device);
+            project.SetModified();
             UpdateDevices();
         }
 

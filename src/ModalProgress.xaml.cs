@@ -55,9 +55,20 @@ namespace Omega
 
         }
 
+        /// <summary>
+        /// An exception of func is shown on the UI thread; the thread then ends and the window
+        /// closes as after a normal return.
+        /// </summary>
         private void Worker()
         {
-            func(this);
+            try
+            {
+                func(this);
+            }
+            catch (Exception ex)
+            {
+                Dispatcher.Invoke(() => MessageBox.Show(this, ex.Message, Resource.Error, MessageBoxButton.OK, MessageBoxImage.Error));
+            }
         }
 
     }

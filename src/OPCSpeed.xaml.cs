@@ -116,9 +116,12 @@ namespace Omega
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
             int id = FindFirstMissingId();
-            // The node starts with the same text as the name, which is also unique while Ids stay
-            // unique.
-            opcSpeed.Add(new EditOpcLine() { Id = id, Name = Resource.Input + "_" + id, OpcNode = Resource.Input + "_" + id, OpcK = 1, OpcQ = 0 });
+            // The node starts with the same text as the name; its number starts at the Id and
+            // grows past any name or node that a row already has.
+            int n = id;
+            while (opcSpeed.Any(o => o.Name == Resource.Input + "_" + n || o.OpcNode == Resource.Input + "_" + n))
+                n++;
+            opcSpeed.Add(new EditOpcLine() { Id = id, Name = Resource.Input + "_" + n, OpcNode = Resource.Input + "_" + n, OpcK = 1, OpcQ = 0 });
         }
 
         private void CheckbtnDeleteEnabled()

@@ -1064,7 +1064,7 @@ namespace Omega
                                   ) + "\r\n"
                         ));
             }
-            Process p = new Process();
+            using Process p = new Process();
             p.StartInfo = new ProcessStartInfo(fileName)
             {
                 UseShellExecute = true,

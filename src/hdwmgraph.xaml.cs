@@ -117,21 +117,22 @@ namespace Omega
                     rect_green.Fill = rect_yellow.Fill = rect_red.Fill = new SolidColorBrush(Colors.Gray);
                 }
                 double greenHeight = Max > 0 ? (cnvs.Height - 1) * act / Max : 0;//zöld magasság, ha nem futunk tulcsordulást
-                double warningHeight = Max > 0 ? (cnvs.Height - 1) * (double)defect.warning.Value / Max : 0;//zöld csak eddig nyúlhat
+                double warningHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * (double)defect.warning.Value / Max) : 0;//zöld csak eddig nyúlhat
                 // The three heights are stacked bottom-up, so green is capped at the warning
                 // height and yellow at the danger height. For example, with a 99 px usable height,
                 // Max 10, warning 4, danger 7 and act 8: green 79.2 is above warning 39.6, so
-                // green gets 39.6, yellow gets 69.3 and red gets 79.2.
-                double dangerHeight = Max > 0 ? (cnvs.Height - 1) * (double)defect.danger.Value / Max : 0;//zöld után sárga csak eddig terjedhet // utána = piros
+                // green gets 39.6, yellow gets 69.3 and red gets 79.2. A limit below zero counts as
+                // height 0.
+                double dangerHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * (double)defect.danger.Value / Max) : 0;//zöld után sárga csak eddig terjedhet // utána = piros
                 // Green is drawn last and so on top, and it never drops below 1 px. This keeps a
-                // visible baseline even when act is zero or the heights come out negative.
+                // visible baseline even when act is zero or negative.
                 rect_green.Height = greenHeight > warningHeight ? warningHeight : greenHeight < 1 ? 1 : greenHeight;
                 // Yellow and red carry the full height from the bottom rather than just their own
                 // band. They stay behind green and show only the part that sticks out above it.
                 rect_yellow.Height = greenHeight > dangerHeight ? dangerHeight : greenHeight <= warningHeight ? 0 : greenHeight;
                 rect_red.Height = greenHeight <= dangerHeight ? 0 : greenHeight;
                 // The 1 px floor is applied again because a warning limit of zero or less can make
-                // the first expression pick warningHeight and give 0 or less.
+                // the first expression pick warningHeight and give 0.
                 if (rect_green.Height == 0)
                 {
                     rect_green.Height = 1;
@@ -199,9 +200,14 @@ namespace Omega
                             break;
                     }
                 }
+                else
+                {
+                    // As in DrawLive, a status that is not good paints every band gray.
+                    rect_green.Fill = rect_yellow.Fill = rect_red.Fill = new SolidColorBrush(Colors.Gray);
+                }
                 double greenHeight = Max > 0 ? (cnvs.Height - 1) * act / Max : 0;//zöld magasság, ha nem futunk tulcsordulást
-                double warningHeight = Max > 0 ? (cnvs.Height - 1) * (double)defect.warning.Value / Max : 0;//zöld csak eddig nyúlhat
-                double dangerHeight = Max > 0 ? (cnvs.Height - 1) * (double)defect.danger.Value / Max : 0;//zöld után sárga csak eddig terjedhet // utána = piros
+                double warningHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * (double)defect.warning.Value / Max) : 0;//zöld csak eddig nyúlhat
+                double dangerHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * (double)defect.danger.Value / Max) : 0;//zöld után sárga csak eddig terjedhet // utána = piros
                 rect_green.Height = greenHeight > warningHeight ? warningHeight : greenHeight < 1 ? 1 : greenHeight;
                 rect_yellow.Height = greenHeight > dangerHeight ? dangerHeight : greenHeight <= warningHeight ? 0 : greenHeight;
                 rect_red.Height = greenHeight <= dangerHeight ? 0 : greenHeight;
