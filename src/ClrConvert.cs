@@ -1,3 +1,4 @@
+using Opc.Ua;
 using static Omega.Project;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
@@ -52,7 +53,7 @@ namespace Omega
             {
                 // A good status code; only then is the value itself the state. Values 0 to 3 map
                 // to a colour and anything else maps to Unknown.
-                case 0x00000000:
+                case StatusCodes.Good:
                     {
                         switch (semValue.Value)
                         {
@@ -70,16 +71,16 @@ namespace Omega
                     }
                 // These status codes all mean the value could not be read from the server, so the
                 // display shows not connected.
-                case 0x00A50000:
-                case 0x80050000:
-                case 0x80320000:
+                case StatusCodes.GoodNoData:
+                case StatusCodes.BadCommunicationError:
+                case StatusCodes.BadWaitingForInitialData:
                     {
                         return Semaphore.NotConnected;
                     }
                 // These status codes mean the node is missing from the server, so it is shown as
                 // the wrong project rather than as a lost connection.
-                case 0x80330000:
-                case 0x80340000:
+                case StatusCodes.BadNodeIdInvalid:
+                case StatusCodes.BadNodeIdUnknown:
                     {
                         return Semaphore.WrongProject;
                     }

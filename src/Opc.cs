@@ -1847,7 +1847,7 @@ namespace Omega
             // later flag.
             switch (status.ValueInfo.Code)
             {
-                case 0:
+                case StatusCodes.Good:
                     if (status.Value == 0)
                     {
                         return "";
@@ -1903,7 +1903,7 @@ namespace Omega
                     return String.Format("?Status {0:X}", status.Value);
 
                 // This status code is shown as Init.
-                case 10813440:
+                case StatusCodes.GoodNoData:
                     return "Init";
             }
             return String.Format("Status {0} {1:x}", status.ValueInfo.Code, status.Value);

@@ -419,9 +419,9 @@ namespace Omega
                     if (treeViewItem is Machine machine)
                     {
                         // The advisor entry is offered only when the machine's advisor text has a
-                        // Good status code (0); otherwise a right click opens the properties
+                        // Good status code; otherwise a right click opens the properties
                         // straight away.
-                        if (machine.advisorText.ValueInfo.Code == 0)
+                        if (machine.advisorText.ValueInfo == StatusCodes.Good)
                         {
                             var contextMenu = new ContextMenu();
                             MenuItem cmdProperties = new MenuItem { Header = Resource.Properties };

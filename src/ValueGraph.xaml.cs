@@ -1,3 +1,4 @@
+using Opc.Ua;
 using System.Windows.Controls;
 using System.Windows.Media;
 
@@ -28,11 +29,11 @@ namespace Omega
 
             // The band label shows only when both band limits are valid, for example 10-1000 Hz
             // RMS.
-            if ((point.velband_min.ValueInfo == 0) && (point.velband_max.ValueInfo == 0))
+            if ((point.velband_min.ValueInfo == StatusCodes.Good) && (point.velband_max.ValueInfo == StatusCodes.Good))
                 velText.Text = string.Format("{0}-{1} Hz RMS", point.velband_min.Value, point.velband_max.Value);
             else
                 velText.Text = string.Format("");
-            if (point.velValue.ValueInfo == 0)
+            if (point.velValue.ValueInfo == StatusCodes.Good)
                 curText = ((System.Math.Truncate((double)(point.velValue.Value * 100))) / 100).ToString() + " mm/s";
             else
                 curText = "...";
@@ -46,7 +47,7 @@ namespace Omega
             var sem = point.GetBearingDefect().GetValSemaphoreAndInfo(ref curText);
             // Any non-zero info code shows "..." but still colours the row from the defect
             // semaphore.
-            if (point.accValue.ValueInfo.Code == 0)
+            if (point.accValue.ValueInfo == StatusCodes.Good)
                 curText = ((System.Math.Truncate((double)(point.accValue.Value * 100))) / 100).ToString() + " g";
             else
                 curText = "...";
@@ -56,7 +57,7 @@ namespace Omega
 
         private void DrawSpeed()
         {
-            if (point.speedValue.ValueInfo.Code == 0)
+            if (point.speedValue.ValueInfo == StatusCodes.Good)
                 speedRow.Text = System.Math.Truncate((double)(point.speedValue.Value * 60)).ToString() + " RPM";
             else
                 speedRow.Text = "...";

@@ -76,9 +76,9 @@ namespace Omega
                 {
                     act = 0;
                 }
-                // Only status code 0 counts as good here. Any other status paints every band gray,
+                // Only the Good status code counts here. Any other status paints every band gray,
                 // whatever the semaphore value is.
-                if (defect.semaphore.ValueInfo.Code == 0)//GOOD
+                if (defect.semaphore.ValueInfo == StatusCodes.Good)
                 {
                     // A good live value of exactly zero, including one reset from NaN or infinity
                     // above, hides the bar instead of colouring it.
@@ -512,7 +512,7 @@ namespace Omega
             }
             // The fast-change icon is shown only when its semaphore status is good and does not
             // map to Transparent. In every other case the icon and its background are hidden.
-            if (defectValues.opcdefect.FastChange_semaphore.ValueInfo == 0)
+            if (defectValues.opcdefect.FastChange_semaphore.ValueInfo == StatusCodes.Good)
             {
                 Semaphore fsSem = ClrConvert.SemValue2Enum(defectValues.opcdefect.FastChange_semaphore);
                 if (fsSem == Semaphore.Transparent)
