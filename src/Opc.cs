@@ -206,7 +206,7 @@ namespace Omega
         public void UpdateName()
         {
             tbText.Text = mName;
-            string? Info = GetAdditinalInfo();
+            string? Info = GetAdditionalInfo();
             if (Info != null)
             {
                 tbText.Text += " " + Info;
@@ -255,7 +255,7 @@ namespace Omega
             return mProject;
         }
 
-        public virtual string? GetAdditinalInfo()
+        public virtual string? GetAdditionalInfo()
         {
             return null;
         }
@@ -843,10 +843,10 @@ namespace Omega
             public string MenuName;
             public string Description;
 
-            public sPart(string menuName, string desctiption)
+            public sPart(string menuName, string description)
             {
                 MenuName = menuName;
-                Description = desctiption;
+                Description = description;
             }
         }
 
@@ -1128,7 +1128,7 @@ namespace Omega
                 MachinePoint? mpoint = item as MachinePoint;
                 if (mpoint != null)
                 {
-                    return mProject.GetDeviceByBuid(mpoint.old_deviceGuid);
+                    return mProject.GetDeviceByGuid(mpoint.old_deviceGuid);
                 }
             }
             return null;
@@ -1190,7 +1190,7 @@ namespace Omega
             return new MachinePartControl(this);
         }
 
-        public override string? GetAdditinalInfo()
+        public override string? GetAdditionalInfo()
         {
             string sout = "";
 
@@ -1352,7 +1352,7 @@ namespace Omega
             return point;
         }
 
-        public override string? GetAdditinalInfo()
+        public override string? GetAdditionalInfo()
         {
             string sout = "[Pt Ch:";
             // 255 means no channel has been assigned yet.
@@ -1830,7 +1830,7 @@ namespace Omega
         public OpcDefect opcdefect = new OpcDefect();
         protected abstract string GetOpcDefectName();
         protected abstract string GetDefectName();
-        public abstract eDefectTypeId GeDefectTypeId();
+        public abstract eDefectTypeId GetDefectTypeId();
 
         public double GetPercentVal()
         {
@@ -1972,7 +1972,7 @@ namespace Omega
         {
             return "Machine Condition";
         }
-        public override eDefectTypeId GeDefectTypeId()
+        public override eDefectTypeId GetDefectTypeId()
         {
             return eDefectTypeId.Iso;
         }
@@ -1998,7 +1998,7 @@ namespace Omega
         {
             return "Unbalance";
         }
-        public override eDefectTypeId GeDefectTypeId()
+        public override eDefectTypeId GetDefectTypeId()
         {
             return eDefectTypeId.Unbal;
         }
@@ -2026,7 +2026,7 @@ namespace Omega
         {
             return "Looseness";
         }
-        public override eDefectTypeId GeDefectTypeId()
+        public override eDefectTypeId GetDefectTypeId()
         {
             return eDefectTypeId.Loos;
         }
@@ -2050,7 +2050,7 @@ namespace Omega
         {
             return "Misalignment";
         }
-        public override eDefectTypeId GeDefectTypeId()
+        public override eDefectTypeId GetDefectTypeId()
         {
             return eDefectTypeId.Misalign;
         }
@@ -2073,7 +2073,7 @@ namespace Omega
         {
             return "Other";
         }
-        public override eDefectTypeId GeDefectTypeId()
+        public override eDefectTypeId GetDefectTypeId()
         {
             return eDefectTypeId.Other;
         }
@@ -2097,7 +2097,7 @@ namespace Omega
         {
             return "Bearing";
         }
-        public override eDefectTypeId GeDefectTypeId()
+        public override eDefectTypeId GetDefectTypeId()
         {
             return eDefectTypeId.Bearing;
         }
@@ -2134,7 +2134,7 @@ namespace Omega
             diagType = json.diagType;
             // The guid is looked up by device; when it is not found the device from the first
             // point's old guid is tried.
-            device = Project.GetDeviceByBuid(json.deviceGuid);
+            device = Project.GetDeviceByGuid(json.deviceGuid);
             StopMeas = json.StopMeas;
             if (device == null)
             {
@@ -2156,7 +2156,7 @@ namespace Omega
         {
             base.ReadParamsFrom(json);
             diagType = json.diagType;
-            device = mProject.GetDeviceByBuid(json.deviceGuid);
+            device = mProject.GetDeviceByGuid(json.deviceGuid);
             StopMeas = json.StopMeas;
         }
         public override bool BindOpcLines(ref Dictionary<string, OpcValue> lines, bool bBindDefects)

@@ -543,7 +543,7 @@ namespace Omega
         {
             return A3xxxDevices.Find(x => x.Name == DevName);
         }
-        public Device? GetDeviceByBuid(String Guid)
+        public Device? GetDeviceByGuid(String Guid)
         {
             return A3xxxDevices.Find(x => x.DevGuid == Guid);
         }

@@ -29,8 +29,8 @@ namespace Omega
             List<Project.PointDefect> worstDefects = new List<Project.PointDefect>();
             foreach (Project.PointDefect pDefect in mach.GetWorstDefects())
             {
-                if (pDefect.GeDefectTypeId() == Project.PointDefect.eDefectTypeId.Iso
-                    || pDefect.GeDefectTypeId() == Project.PointDefect.eDefectTypeId.Bearing
+                if (pDefect.GetDefectTypeId() == Project.PointDefect.eDefectTypeId.Iso
+                    || pDefect.GetDefectTypeId() == Project.PointDefect.eDefectTypeId.Bearing
                 ) worstDefects.Add(pDefect);
             }
             return worstDefects;

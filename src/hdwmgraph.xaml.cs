@@ -442,7 +442,7 @@ namespace Omega
             cnvs.Background = new SolidColorBrush(App.settings.HDWMBackground);
         }
 
-        private void DrawHWDMGraph()
+        private void DrawHDWMGraph()
         {
             double graphMax = 0;
             // The bars and limit lines are drawn only for a positive, normal maximum. Otherwise
@@ -542,7 +542,7 @@ namespace Omega
             // lets the area be removed without the drawing code touching it.
             if (mainStackPanel.Children.Contains(hdwmGraphArea))
             {
-                DrawHWDMGraph();
+                DrawHDWMGraph();
             }
 
         }

@@ -670,9 +670,9 @@ namespace A3xxx
             /// example, " k" allows the bare unit and kilo. An empty string means no usual
             /// prefixes.
             /// </summary>
-            private string usualPrexixes;
+            private string usualPrefixes;
 
-            public sUnitsDef(Units.IdEnum UnitId, string UnitNameA, string UnitNameW, string FullName, Units.UnitTypeIdEnum UnitTypeId, Units.eImperialMetric ImperialUnit, Units.IdEnum BaseUnit, double BaseK, double BaseQ, Units.IdEnum Derived, Units.IdEnum Integrated, Units.ePrefixModes PrefixMode, Units.Prefixes DefaultPrefix, int DDSUnitEquivalent, double Reference, string usualPrexixes)
+            public sUnitsDef(Units.IdEnum UnitId, string UnitNameA, string UnitNameW, string FullName, Units.UnitTypeIdEnum UnitTypeId, Units.eImperialMetric ImperialUnit, Units.IdEnum BaseUnit, double BaseK, double BaseQ, Units.IdEnum Derived, Units.IdEnum Integrated, Units.ePrefixModes PrefixMode, Units.Prefixes DefaultPrefix, int DDSUnitEquivalent, double Reference, string usualPrefixes)
             {
                 this.UnitId = UnitId;
                 this.UnitNameA = UnitNameA;
@@ -689,11 +689,11 @@ namespace A3xxx
                 this.DefaultPrefix = DefaultPrefix;
                 this.DDSUnitEquivalent = DDSUnitEquivalent;
                 this.Reference = Reference;
-                this.usualPrexixes = usualPrexixes;
+                this.usualPrefixes = usualPrefixes;
             }
 
             /// <summary>
-            /// Same as the full constructor except that usualPrexixes is left empty.
+            /// Same as the full constructor except that usualPrefixes is left empty.
             /// </summary>
             public sUnitsDef(Units.IdEnum UnitId, string UnitNameA, string UnitNameW, string FullName, Units.UnitTypeIdEnum UnitTypeId, Units.eImperialMetric ImperialUnit, Units.IdEnum BaseUnit, double BaseK, double BaseQ, Units.IdEnum Derived, Units.IdEnum Integrated, Units.ePrefixModes PrefixMode, Units.Prefixes DefaultPrefix, int DDSUnitEquivalent, double Reference)
             {
@@ -712,7 +712,7 @@ namespace A3xxx
                 this.DefaultPrefix = DefaultPrefix;
                 this.DDSUnitEquivalent = DDSUnitEquivalent;
                 this.Reference = Reference;
-                this.usualPrexixes = "";
+                this.usualPrefixes = "";
             }
         }
     }
