@@ -121,11 +121,11 @@ namespace Omega {
                                  System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals
             };
             try {
-                Settings? rh = JsonSerializer.Deserialize<Settings>(File.ReadAllText(Settings.GetSettingsFile()), serializeOptions);
-                if (rh == null) {
+                Settings? loaded = JsonSerializer.Deserialize<Settings>(File.ReadAllText(Settings.GetSettingsFile()), serializeOptions);
+                if (loaded == null) {
                     settings = new Settings();
                 } else {
-                    settings = rh;
+                    settings = loaded;
                 }
             } catch (Exception) {
                 settings = new Settings();

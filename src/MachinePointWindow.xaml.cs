@@ -161,10 +161,10 @@ namespace Omega
                     // path instead of an input.
                     gridThold.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1.0, GridUnitType.Star) });
 
-                    TextBlock mmSecTB = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Text = "defined in " + tholdPoint.GetPathWithoutRoot() };
-                    Grid.SetColumn(mmSecTB, 0);
+                    TextBlock definedInTB = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Text = "defined in " + tholdPoint.GetPathWithoutRoot() };
+                    Grid.SetColumn(definedInTB, 0);
 
-                    gridThold.Children.Add(mmSecTB);
+                    gridThold.Children.Add(definedInTB);
 
                 }
             }
@@ -299,62 +299,62 @@ namespace Omega
 
             machinePoint.limVelInherited = cbLimVelInherited.IsChecked.GetValueOrDefault();
 
-            if (!double.TryParse(tbLimVelW.Text, out double columnData) || columnData <= 0 || !Double.IsNormal(columnData))
+            if (!double.TryParse(tbLimVelW.Text, out double value) || value <= 0 || !Double.IsNormal(value))
             {
                 MessageBox.Show(string.Format(Resource.VelWarning, tbLimVelW.Text), Resource.Error);
                 tbLimVelW.Focus();
                 return;
             }
-            machinePoint.limVelW = columnData;
+            machinePoint.limVelW = value;
 
             // Danger must be at least 10 % above warning, e.g. warning 2.8 needs danger of at
             // least 3.08.
-            if (!double.TryParse(tbLimVelD.Text, out columnData) || columnData < machinePoint.limVelW * 1.1 || !Double.IsNormal(columnData))
+            if (!double.TryParse(tbLimVelD.Text, out value) || value < machinePoint.limVelW * 1.1 || !Double.IsNormal(value))
             {
                 MessageBox.Show(string.Format(Resource.VelDanger, tbLimVelD.Text), Resource.Error);
                 tbLimVelD.Focus();
                 return;
             }
-            machinePoint.limVelD = columnData;
+            machinePoint.limVelD = value;
 
             // ACCELERATION LIMITS
 
             machinePoint.limAccInherited = cbLimAccInherited.IsChecked.GetValueOrDefault();
 
-            if (!double.TryParse(tbLimAccW.Text, out columnData) || columnData <= 0 || !Double.IsNormal(columnData))
+            if (!double.TryParse(tbLimAccW.Text, out value) || value <= 0 || !Double.IsNormal(value))
             {
                 MessageBox.Show(string.Format(Resource.AccWarning, tbLimAccW.Text), Resource.Error);
                 tbLimAccW.Focus();
                 return;
             }
-            machinePoint.limAccW = columnData;
+            machinePoint.limAccW = value;
 
-            if (!double.TryParse(tbLimAccD.Text, out columnData) || columnData < machinePoint.limAccW * 1.1 || !Double.IsNormal(columnData))
+            if (!double.TryParse(tbLimAccD.Text, out value) || value < machinePoint.limAccW * 1.1 || !Double.IsNormal(value))
             {
                 MessageBox.Show(string.Format(Resource.AccDanger, tbLimAccD.Text), Resource.Error);
                 tbLimAccD.Focus();
                 return;
             }
-            machinePoint.limAccD = columnData;
+            machinePoint.limAccD = value;
 
             // Limits saved from this dialog are always marked as values given directly.
             machinePoint.limAccType = MachinePoint.eBearingLim.ByValue;
     
-            if (!double.TryParse(tbLimAccW.Text, out columnData) || columnData <= 0 || !Double.IsNormal(columnData))
+            if (!double.TryParse(tbLimAccW.Text, out value) || value <= 0 || !Double.IsNormal(value))
             {
                 MessageBox.Show(string.Format(Resource.AccWarning, tbLimAccW.Text), Resource.Error);
                 tbLimAccW.Focus();
                 return;
             }
-            machinePoint.limAccW = columnData;
+            machinePoint.limAccW = value;
 
-            if (!double.TryParse(tbLimAccD.Text, out columnData) || columnData < machinePoint.limAccW * 1.1 || !Double.IsNormal(columnData))
+            if (!double.TryParse(tbLimAccD.Text, out value) || value < machinePoint.limAccW * 1.1 || !Double.IsNormal(value))
             {
                 MessageBox.Show(string.Format(Resource.AccDanger, tbLimAccD.Text), Resource.Error);
                 tbLimAccD.Focus();
                 return;
             }
-            machinePoint.limAccD = columnData;
+            machinePoint.limAccD = value;
 
             if (machThold != null)
             {

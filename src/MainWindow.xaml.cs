@@ -122,8 +122,8 @@ namespace Omega
                     .ToList()
                     )
                 {
-                    var opcName = char.ToUpper(culture.NativeName[0], culture) + culture.NativeName.Substring(1);
-                    Cultures[opcName] = culture;
+                    var menuName = char.ToUpper(culture.NativeName[0], culture) + culture.NativeName.Substring(1);
+                    Cultures[menuName] = culture;
                 }
 
                 // An "en" folder produces this same key, so its entry is replaced by engLng.
@@ -755,10 +755,10 @@ namespace Omega
                 return;
             }
 
-            if(selItem is MachinePoint sliMP)
+            if(selItem is MachinePoint selPoint)
             {
                 // se il parent è un point torniamo il part
-                selItem = sliMP.mParent;
+                selItem = selPoint.mParent;
             }
 
             if (selItem == null)
@@ -821,9 +821,9 @@ namespace Omega
             // Works on a snapshot list because tabs are removed inside the loop. Cancelling a save
             // dialog cancels the window close, but projects handled earlier in the loop have
             // already been stopped and removed from the tabs.
-            foreach (var itemScr in TabContent.Items.Cast<object>().ToList())
+            foreach (var tabItem in TabContent.Items.Cast<object>().ToList())
             {
-                if (itemScr is Project prj)
+                if (tabItem is Project prj)
                 {
                     if(prj.WasModified())
                     {
@@ -839,7 +839,7 @@ namespace Omega
                     }
 
                     prj.Omega_StopDataCollection();
-                    TabContent.Items.Remove(itemScr);
+                    TabContent.Items.Remove(tabItem);
                 }
             }
         }
@@ -885,7 +885,7 @@ namespace Omega
             {
                 // Logged in: a small tool window offers logout or a password change. Closing it
                 // without pressing a button leaves the state as it was.
-                Window wndLogo = new Window()
+                Window wndAdmin = new Window()
                 {
                     Owner = this,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
@@ -899,7 +899,7 @@ namespace Omega
                 {
                     Margin = new Thickness(5),
                 };
-                wndLogo.Content = stp;
+                wndAdmin.Content = stp;
 
                 Button btnLogout = new()
                 {
@@ -909,7 +909,7 @@ namespace Omega
                 btnLogout.Click += (s, q) =>
                 {
                     AdminLogged = false;
-                    wndLogo.DialogResult = true;
+                    wndAdmin.DialogResult = true;
                 };
 
                 Button btnPass = new()
@@ -922,13 +922,13 @@ namespace Omega
                     // The result is ignored; the tool window closes whether or not the password
                     // changed.
                     setPassword();
-                    wndLogo.DialogResult = true;
+                    wndAdmin.DialogResult = true;
                 };
                 
 
                 stp.Children.Add(btnLogout);
                 stp.Children.Add(btnPass);
-                wndLogo.ShowDialog();
+                wndAdmin.ShowDialog();
             }
             // Reapplies menu enablement for the new AdminLogged value.
             CheckButtons();
