@@ -22,7 +22,7 @@ namespace Omega
             public int Id { get; set; }
             public string Name { get; set; } = "";
             public string OpcNode { get; set; } = "";
-            public double OpcK { get; set; } = 1.0f;
+            public double OpcK { get; set; } = 1.0;
             public double OpcQ { get; set; } = 0;
         }
 

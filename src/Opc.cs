@@ -600,7 +600,7 @@ namespace Omega
         /// <summary>
         /// This read-only value is not serialised or read, so GetObsoleteIsoGroup always returns 1.
         /// </summary>
-        int isoCateg { get; } = (int)1;
+        int isoCateg { get; } = 1;
         public MachineOrPart.eMachType machType { get; set; } = MachineOrPart.eMachType.ELMOTOR;
         public Machine.eDiagType diagType { get; set; }
         public string deviceGuid { get; set; } = String.Empty;
@@ -1394,7 +1394,7 @@ namespace Omega
             if (StatusCode.IsGood(velValue.ValueInfo))
             {
                 // Values are cut, not rounded, to three decimals: 1.23456 shows as 1.234.
-                sout += Math.Truncate((double)(velValue.Value * 1000))/1000;
+                sout += Math.Truncate(velValue.Value * 1000)/1000;
             }
             else
             {
@@ -1404,7 +1404,7 @@ namespace Omega
             sout += " mm/s, ";
             if (StatusCode.IsGood(accValue.ValueInfo))
             {
-                sout += Math.Truncate((double)(accValue.Value * 1000)) / 1000;
+                sout += Math.Truncate(accValue.Value * 1000) / 1000;
             }
             else
             {
@@ -1414,7 +1414,7 @@ namespace Omega
 
             if (StatusCode.IsGood(accMedValue.ValueInfo))
             {
-                sout += Math.Truncate((double)(accMedValue.Value * 1000)) / 1000;
+                sout += Math.Truncate(accMedValue.Value * 1000) / 1000;
             }
             else
             {

@@ -17,7 +17,6 @@ namespace Omega
         {
             Owner = Parent;
             InitializeComponent();
-            Title = this.Title;
             if (!App.AdminPasswordExist())
             {
                 oldPassword.IsEnabled = false;

@@ -641,7 +641,7 @@ namespace Omega
                 Point.maximum_speed = double.PositiveInfinity;
             }
 
-            Point.machine_id = (uint)(machine != null ? machine.internalId : 0);
+            Point.machine_id = machine != null ? machine.internalId : 0;
             MachineOrPart? mop = machinePoint.mParent as MachineOrPart;
             if (mop != null)
             {
@@ -748,10 +748,9 @@ namespace Omega
             // scaled by the resolution setting: fmax 1000 gives 100, 200, 400, 800, 1600, so 1600
             // times the resolution.
             uint i;
-            UInt32 lines = 100;
-            for (i = lines; (uint)i < maxfrq; i *= 2) ;
-            Point.vel_spec.fmax = (double)maxfrq;
-            Point.vel_spec.lines = (uint)i * App.settings.VelSpec_resolution;
+            for (i = 100; i < maxfrq; i *= 2) ;
+            Point.vel_spec.fmax = maxfrq;
+            Point.vel_spec.lines = i * App.settings.VelSpec_resolution;
 
             Point.acc_spec.unit = Units.g.GetJsonUnit();
             Point.acc_spec.fmin = App.settings.AccSpec_fmin;

@@ -130,7 +130,7 @@ namespace Omega
         /// </summary>
         private string TachoIdx2Str(int idx)
         {
-            return ((char)(((int)'A') + idx)).ToString();
+            return ((char)('A' + idx)).ToString();
         }
 
         /// <summary>

@@ -32,9 +32,9 @@ namespace Omega
             if ((point.velband_min.ValueInfo == StatusCodes.Good) && (point.velband_max.ValueInfo == StatusCodes.Good))
                 velText.Text = string.Format("{0}-{1} Hz RMS", point.velband_min.Value, point.velband_max.Value);
             else
-                velText.Text = string.Format("");
+                velText.Text = "";
             if (point.velValue.ValueInfo == StatusCodes.Good)
-                curText = ((System.Math.Truncate((double)(point.velValue.Value * 100))) / 100).ToString() + " mm/s";
+                curText = ((System.Math.Truncate(point.velValue.Value * 100)) / 100).ToString() + " mm/s";
             else
                 curText = "...";
             isoRow.Text = curText;
@@ -48,7 +48,7 @@ namespace Omega
             // Any non-zero info code shows "..." but still colours the row from the defect
             // semaphore.
             if (point.accValue.ValueInfo == StatusCodes.Good)
-                curText = ((System.Math.Truncate((double)(point.accValue.Value * 100))) / 100).ToString() + " g";
+                curText = ((System.Math.Truncate(point.accValue.Value * 100)) / 100).ToString() + " g";
             else
                 curText = "...";
             bearRow.Text = curText;
@@ -58,7 +58,7 @@ namespace Omega
         private void DrawSpeed()
         {
             if (point.speedValue.ValueInfo == StatusCodes.Good)
-                speedRow.Text = System.Math.Truncate((double)(point.speedValue.Value * 60)).ToString() + " RPM";
+                speedRow.Text = System.Math.Truncate(point.speedValue.Value * 60).ToString() + " RPM";
             else
                 speedRow.Text = "...";
         }

@@ -117,13 +117,13 @@ namespace Omega
                     rect_green.Fill = rect_yellow.Fill = rect_red.Fill = new SolidColorBrush(Colors.Gray);
                 }
                 double greenHeight = Max > 0 ? (cnvs.Height - 1) * act / Max : 0;//zöld magasság, ha nem futunk tulcsordulást
-                double warningHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * (double)defect.warning.Value / Max) : 0;//zöld csak eddig nyúlhat
+                double warningHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * defect.warning.Value / Max) : 0;//zöld csak eddig nyúlhat
                 // The three heights are stacked bottom-up, so green is capped at the warning
                 // height and yellow at the danger height. For example, with a 99 px usable height,
                 // Max 10, warning 4, danger 7 and act 8: green 79.2 is above warning 39.6, so
                 // green gets 39.6, yellow gets 69.3 and red gets 79.2. A limit below zero counts as
                 // height 0.
-                double dangerHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * (double)defect.danger.Value / Max) : 0;//zöld után sárga csak eddig terjedhet // utána = piros
+                double dangerHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * defect.danger.Value / Max) : 0;//zöld után sárga csak eddig terjedhet // utána = piros
                 // Green is drawn last and so on top, and it never drops below 1 px. This keeps a
                 // visible baseline even when act is zero or negative.
                 rect_green.Height = greenHeight > warningHeight ? warningHeight : greenHeight < 1 ? 1 : greenHeight;
@@ -206,8 +206,8 @@ namespace Omega
                     rect_green.Fill = rect_yellow.Fill = rect_red.Fill = new SolidColorBrush(Colors.Gray);
                 }
                 double greenHeight = Max > 0 ? (cnvs.Height - 1) * act / Max : 0;//zöld magasság, ha nem futunk tulcsordulást
-                double warningHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * (double)defect.warning.Value / Max) : 0;//zöld csak eddig nyúlhat
-                double dangerHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * (double)defect.danger.Value / Max) : 0;//zöld után sárga csak eddig terjedhet // utána = piros
+                double warningHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * defect.warning.Value / Max) : 0;//zöld csak eddig nyúlhat
+                double dangerHeight = Max > 0 ? Math.Max(0, (cnvs.Height - 1) * defect.danger.Value / Max) : 0;//zöld után sárga csak eddig terjedhet // utána = piros
                 rect_green.Height = greenHeight > warningHeight ? warningHeight : greenHeight < 1 ? 1 : greenHeight;
                 rect_yellow.Height = greenHeight > dangerHeight ? dangerHeight : greenHeight <= warningHeight ? 0 : greenHeight;
                 rect_red.Height = greenHeight <= dangerHeight ? 0 : greenHeight;
@@ -266,15 +266,13 @@ namespace Omega
         /// </summary>
         public HDWMGraph(PointDefect defectValues, string strTitle, string strIcon)
         {
-            Line lw = new Line();
-            lw.Stroke = new SolidColorBrush(App.settings.HDWMYellow);
-            lw.StrokeThickness = 2;
-            lWarning = lw;
+            lWarning = new Line();
+            lWarning.Stroke = new SolidColorBrush(App.settings.HDWMYellow);
+            lWarning.StrokeThickness = 2;
 
-            Line l = new Line();
-            l.Stroke = new SolidColorBrush(App.settings.HDWMRed);
-            l.StrokeThickness = 2;
-            lDanger = l;
+            lDanger = new Line();
+            lDanger.Stroke = new SolidColorBrush(App.settings.HDWMRed);
+            lDanger.StrokeThickness = 2;
 
             this.defectValues = defectValues;
             InitializeComponent();
@@ -470,8 +468,8 @@ namespace Omega
                     // A limit line is placed at its scaled height and raised one more pixel. For
                     // example, with a 99 px usable height, Max 10 and warning 4, Y = 99 - 39.6 - 1
                     // = 58.4.
-                    lWarning.Y1 = lWarning.Y2 = cnvs.Height - 1 - ((cnvs.Height - 1) * (double)defectValues.opcdefect.warning.Value / graphMax) - 1;
-                    lDanger.Y1 = lDanger.Y2 = cnvs.Height - 1 - ((cnvs.Height - 1) * (double)defectValues.opcdefect.danger.Value / graphMax) - 1;
+                    lWarning.Y1 = lWarning.Y2 = cnvs.Height - 1 - ((cnvs.Height - 1) * defectValues.opcdefect.warning.Value / graphMax) - 1;
+                    lDanger.Y1 = lDanger.Y2 = cnvs.Height - 1 - ((cnvs.Height - 1) * defectValues.opcdefect.danger.Value / graphMax) - 1;
                 }
                 
             }

@@ -13,8 +13,7 @@ namespace Omega
         public void SetDefaultBackground()
         {
             ImageBrush imageBrush = new ImageBrush();
-            string input = "pack://application:,,,/img/OmegaBG.png";
-            imageBrush.ImageSource = new BitmapImage(new System.Uri(input, System.UriKind.Absolute));
+            imageBrush.ImageSource = new BitmapImage(new System.Uri("pack://application:,,,/img/OmegaBG.png", System.UriKind.Absolute));
             imageBrush.Viewport = new System.Windows.Rect(0, 0, 300, 200);
             imageBrush.TileMode = TileMode.Tile;
             // Absolute units make the 300x200 viewport device-independent pixels, so the picture
